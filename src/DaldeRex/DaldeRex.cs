@@ -1,0 +1,87 @@
+using System.Text;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using System.IO;
+using Microsoft.Win32;
+
+using System.ComponentModel.Design.Serialization;
+using System.Security;
+using System.Security.Principal;
+
+namespace DaldeRex
+{
+    /// <summary>
+    /// Thin wrapper over the kernel32 INI profile functions for a single file path.
+    /// </summary>
+    class IniFile
+    {
+        public string _Path;
+
+        [DllImport("kernel32")]
+        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+
+        public IniFile(string IniPath)
+        {
+            _Path = IniPath;
+        }
+
+        public void IniWriteValue(string Section, string Key, string Value)
+        {
+            WritePrivateProfileString(Section, Key, Value, this._Path);
+        }
+
+        /// <summary>
+        /// Returns the default when the key is missing or empty, because an empty read has length
+        /// 0. Values are read into a 1024-char buffer.
+        /// </summary>
+        public string IniReadValue(string Section, string Key, string defualt = "")
+        {
+            StringBuilder stringBuilder = new StringBuilder(1024);
+
+          if (GetPrivateProfileString(Section, Key, "", stringBuilder, 1024, this._Path) > 0)
+          {
+            return stringBuilder.ToString();
+          }
+
+          return defualt;
+        }
+    }  
+
+    /// <summary>
+    /// Holds a registry hive, key path and value name. It only stores them and does not access the
+    /// registry.
+    /// </summary>
+    class RegistryValue
+    {
+        private RegistryHive hive;
+        private string path;
+        private string value;
+
+        internal RegistryValue(RegistryHive hive, string path, string value)
+        {
+            this.Hive = hive;
+            this.Path = path;
+            this.Value = value;
+        }
+
+        public RegistryHive Hive
+        {
+            get { return this.hive; }
+            set { this.hive = value; }
+        }
+
+        public string Path
+        {
+            get { return this.path; }
+            set { this.path = value; }
+        }
+
+        public string Value
+        {
+            get { return this.value; }
+            set { this.value = value; }
+        }
+    }   
+}
