@@ -19,7 +19,7 @@ using Microsoft.Win32;
 internal sealed class AppLogger
 {
     private static AppLogger instance;
-    private RegistryLocation _registryLocation;
+    private DaldeRex.RegistryValue _registryLocation;
     private LogSettings _settings = new LogSettings();
     private string _logFileName = string.Empty;
 
@@ -37,7 +37,7 @@ internal sealed class AppLogger
     /// The registry location holding the path of the config file.
     /// </summary>
     /// <returns></returns>
-    internal RegistryLocation RegistryLocation()
+    internal DaldeRex.RegistryValue RegistryLocation()
     {
         return _registryLocation;
     }
@@ -45,7 +45,7 @@ internal sealed class AppLogger
     /// <summary>
     /// Set the registry location and reload the configuration.
     /// </summary>
-    internal void SetRegistryLocation( RegistryLocation location )
+    internal void SetRegistryLocation( DaldeRex.RegistryValue location )
     {
         _registryLocation = location;
         LoadConfigSafely();
@@ -256,7 +256,7 @@ internal sealed class AppLogger
             else
             {
 
-                RegistryHive rhive = RegistryLocation().GetRegistryHive();
+                RegistryHive rhive = RegistryLocation().Hive;
 
                 // Only CurrentUser and LocalMachine are read; any other hive leaves the key null.
                 switch ( rhive )
@@ -264,14 +264,14 @@ internal sealed class AppLogger
                     case RegistryHive.CurrentUser:
                         {
                             // Open the key specified by the registry location.
-                            rkey = Registry.CurrentUser.OpenSubKey( RegistryLocation().GetRegistryPathName(), false );
+                            rkey = Registry.CurrentUser.OpenSubKey( RegistryLocation().Path, false );
 
                             break;
                         }
                     case RegistryHive.LocalMachine:
                         {
                             // Open the key specified by the registry location.
-                            rkey = Registry.LocalMachine.OpenSubKey( RegistryLocation().GetRegistryPathName(), false );
+                            rkey = Registry.LocalMachine.OpenSubKey( RegistryLocation().Path, false );
 
                             break;
                         }
@@ -281,7 +281,7 @@ internal sealed class AppLogger
                 if ( rkey != null )
                 {
                     // Retrieve the requsite registry value.s
-                    object regValue = rkey.GetValue( RegistryLocation().GetRegistryValueName() );
+                    object regValue = rkey.GetValue( RegistryLocation().Value );
 
                     if ( regValue != null )
                     {
@@ -319,25 +319,25 @@ internal sealed class AppLogger
             if ( File.Exists( cfgFile ) )
             {
 
-                ConfigFileReader config = new ConfigFileReader( cfgFile );
+                DaldeRex.IniFile config = new DaldeRex.IniFile( cfgFile );
 
-                _settings.LogLevelMessagesName = config.getValue( "settings", "LogLevelMessages", _settings.LogLevelMessagesName );
-                _settings.LogSpecialCaseFilenames = config.getValue( "settings", "LogSpecialCaseFilenamesDirPath", _settings.LogSpecialCaseFilenames );
-                _settings.LogFileName = config.getValue( "settings", "LogFileName", _settings.LogFileName );
-                _settings.LogDirectory = config.getValue( "settings", "LogDirectory", _settings.LogDirectory );
+                _settings.LogLevelMessagesName = config.IniReadValue( "settings", "LogLevelMessages", _settings.LogLevelMessagesName );
+                _settings.LogSpecialCaseFilenames = config.IniReadValue( "settings", "LogSpecialCaseFilenamesDirPath", _settings.LogSpecialCaseFilenames );
+                _settings.LogFileName = config.IniReadValue( "settings", "LogFileName", _settings.LogFileName );
+                _settings.LogDirectory = config.IniReadValue( "settings", "LogDirectory", _settings.LogDirectory );
 
                 // A setting that is missing falls back to its current value. A value that does not
                 // parse throws, and because everything sits in one try, the settings after it keep
                 // their previous values.
-                _settings.LogMaxFiles = ( int.Parse( config.getValue( "settings", "LogMaxFiles", _settings.LogMaxFiles + string.Empty ) ) );
-                _settings.LogMaxKilobytesPerFile = ( int.Parse( config.getValue( "settings", "LogMaxKilobytesPerFile", _settings.LogMaxKilobytesPerFile + string.Empty ) ) );
-                _settings.IncludeThreadsInLog = bool.Parse( config.getValue( "settings", StringTable.dt( -720728049 ), _settings.IncludeThreadsInLog + string.Empty ) );
-                _settings.WriteToStdOut = bool.Parse( config.getValue( "settings", "WriteToStdOut", _settings.WriteToStdOut + string.Empty ) );
-                _settings.MinLogMessageLevel = ConvertStringToLevel( config.getValue( "settings", "MinLogMessageLevel", ConvertLevelToString( _settings.MinLogMessageLevel ) ) );
-                _settings.MessageKeyFile = config.getValue( "settings", StringTable.dt( -720727976 ), _settings.MessageKeyFile );
+                _settings.LogMaxFiles = ( int.Parse( config.IniReadValue( "settings", "LogMaxFiles", _settings.LogMaxFiles + string.Empty ) ) );
+                _settings.LogMaxKilobytesPerFile = ( int.Parse( config.IniReadValue( "settings", "LogMaxKilobytesPerFile", _settings.LogMaxKilobytesPerFile + string.Empty ) ) );
+                _settings.IncludeThreadsInLog = bool.Parse( config.IniReadValue( "settings", StringTable.dt( -720728049 ), _settings.IncludeThreadsInLog + string.Empty ) );
+                _settings.WriteToStdOut = bool.Parse( config.IniReadValue( "settings", "WriteToStdOut", _settings.WriteToStdOut + string.Empty ) );
+                _settings.MinLogMessageLevel = ConvertStringToLevel( config.IniReadValue( "settings", "MinLogMessageLevel", ConvertLevelToString( _settings.MinLogMessageLevel ) ) );
+                _settings.MessageKeyFile = config.IniReadValue( "settings", StringTable.dt( -720727976 ), _settings.MessageKeyFile );
                 // LoggingEnabled defaults to False whenever the file lacks this key, so a config
                 // file is needed for any logging to happen.
-                _settings.LoggingEnabled = bool.Parse( config.getValue( "settings", "SpecialCaseForceXmlDumpogMessageLevel", "False" ) );
+                _settings.LoggingEnabled = bool.Parse( config.IniReadValue( "settings", "SpecialCaseForceXmlDumpogMessageLevel", "False" ) );
 
                 _settings.LogDirectory = ExpandVariables( _settings.LogDirectory );
                 _settings.LogFileName = ExpandVariables( _settings.LogFileName );

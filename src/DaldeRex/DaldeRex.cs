@@ -85,3 +85,33 @@ namespace DaldeRex
         }
     }   
 }
+
+namespace DaldeRex
+{
+    /// <summary>
+    /// The levels that the Adobe helper logs at, each AppLogger's level of the same name.
+    /// </summary>
+    enum LogLevel
+    {
+        INFO = global::LogLevel.Info,
+        ERROR = global::LogLevel.Error
+    }
+
+    /// <summary>
+    /// The name under which the Adobe helper logs: its entries go to AppLogger.
+    /// </summary>
+    class Logger
+    {
+        public static readonly Logger Instance = new Logger();
+
+        public LogSettings Settings
+        {
+            get { return AppLogger.GetInstance().Settings(); }
+        }
+
+        public void Write(string message, LogLevel level)
+        {
+            AppLogger.GetInstance().Log(message, (global::LogLevel)level);
+        }
+    }
+}
