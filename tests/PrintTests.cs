@@ -17,6 +17,18 @@ public class PrintTests
     }
 
     /// <summary>
+    /// Runs the program while PDF is the default printer; start is when it began.
+    /// </summary>
+    static int RunWhilePdfIsDefault( string arguments, out string output, out DateTime start )
+    {
+        ProgramRun.Command( "lpoptions", "-d PDF", out output );
+        Directory.CreateDirectory( CupsPdfFolder );
+        start = DateTime.UtcNow.AddSeconds( -1 );
+
+        return ProgramRun.Clprintmini( arguments, out output );
+    }
+
+    /// <summary>
     /// The text of the cups-pdf files written since the given time, once one is there.
     /// </summary>
     static string PrintedSince( DateTime start, int seconds )
@@ -40,12 +52,10 @@ public class PrintTests
     [Fact]
     public void PrintsTheRangeOnTheNamedPrinterAndRestoresTheDefault()
     {
-        string output, ignored;
-        ProgramRun.Command( "lpoptions", "-d PDF", out ignored );
-        Directory.CreateDirectory( CupsPdfFolder );
-        DateTime start = DateTime.UtcNow.AddSeconds( -1 );
+        string output;
+        DateTime start;
 
-        Assert.Equal( 1, ProgramRun.Clprintmini( "/pdffile:" + ProgramRun.ThreePagePdf + " /printer:Office /range:2-3", out output ) );
+        Assert.Equal( 1, RunWhilePdfIsDefault( "/pdffile:" + ProgramRun.ThreePagePdf + " /printer:Office /range:2-3", out output, out start ) );
         Assert.Contains( "The print job was sent to the printer.", output );
         Assert.EndsWith( "PDF", DefaultPrinter() );
 
@@ -58,12 +68,10 @@ public class PrintTests
     [Fact]
     public void AnUnreadableDocumentIsReportedPrintsNothingAndRestoresTheDefault()
     {
-        string output, ignored;
-        ProgramRun.Command( "lpoptions", "-d PDF", out ignored );
-        Directory.CreateDirectory( CupsPdfFolder );
-        DateTime start = DateTime.UtcNow.AddSeconds( -1 );
+        string output;
+        DateTime start;
 
-        ProgramRun.Clprintmini( "/pdffile:/nonexistent/missing.pdf /printer:Office", out output );
+        RunWhilePdfIsDefault( "/pdffile:/nonexistent/missing.pdf /printer:Office", out output, out start );
         Assert.Contains( "Error in acrobat reader.", output );
         Assert.EndsWith( "PDF", DefaultPrinter() );
         Assert.Equal( "", PrintedSince( start, 3 ) );

@@ -9,16 +9,15 @@ namespace CLPrintMini
     public sealed class CommandLineSwitchAttribute : Attribute
     {
         string name;
-        string description;
 
+        /// <summary>
+        /// The description is for the reader of the switch's declaration.
+        /// </summary>
         public CommandLineSwitchAttribute( string name, string description )
         {
             this.name = name;
-            this.description = description;
         }
 
         public string Name { get { return name; } }
-
-        public string Description { get { return description; } }
     }
 }
