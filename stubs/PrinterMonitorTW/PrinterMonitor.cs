@@ -186,11 +186,13 @@ namespace PrinterMonitorTW
             {
                 cups_job_t job = (cups_job_t)Marshal.PtrToStructure( jobs + i * Marshal.SizeOf( typeof( cups_job_t ) ), typeof( cups_job_t ) );
 
-                if ( Marshal.PtrToStringAnsi( job.title ) == Path.GetFileName( info.FileName ) && Marshal.PtrToStringAnsi( job.user ) == info.User )
+                string title = Marshal.PtrToStringAnsi( job.title );
+
+                if ( title == Path.GetFileName( info.FileName ) && Marshal.PtrToStringAnsi( job.user ) == info.User )
                 {
                     PrintJob printJob = new PrintJob();
                     printJob.JobId = job.id;
-                    printJob.Document = Marshal.PtrToStringAnsi( job.title );
+                    printJob.Document = title;
                     printJob.StatusCode = job.state;
                     // The queue is this machine's CUPS, which the job was sent to.
                     printJob.MachineName = Environment.MachineName;
