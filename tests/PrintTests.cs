@@ -78,6 +78,18 @@ public class PrintTests
     }
 
     [Fact]
+    public void ARangeThatLoadRefusesEndsTheRunPrintsNothingAndRestoresTheDefault()
+    {
+        string output;
+        DateTime start;
+
+        Assert.Equal( 64, RunWhilePdfIsDefault( "/pdffile:" + ProgramRun.ThreePagePdf + " /printer:Office /range:2,3", out output, out start ) );
+        Assert.Contains( "General error: Invalid print range. /adobe doesn't support multiple page ranges.", output );
+        Assert.EndsWith( "PDF", DefaultPrinter() );
+        Assert.Equal( "", PrintedSince( start, 3 ) );
+    }
+
+    [Fact]
     public void ConvertPrintRangeFollowsItsRules()
     {
         int from = 0, to = 0;
