@@ -49,6 +49,23 @@ public class PrintTests
         return text;
     }
 
+    /// <summary>
+    /// Runs the program while PDF is the default printer and checks that it reports the message,
+    /// prints nothing and leaves PDF the default; gives back the exit code.
+    /// </summary>
+    static int RunThatPrintsNothing( string arguments, string message )
+    {
+        string output;
+        DateTime start;
+
+        int exitCode = RunWhilePdfIsDefault( arguments, out output, out start );
+        Assert.Contains( message, output );
+        Assert.EndsWith( "PDF", DefaultPrinter() );
+        Assert.Equal( "", PrintedSince( start, 3 ) );
+
+        return exitCode;
+    }
+
     [Fact]
     public void PrintsTheRangeOnTheNamedPrinterAndRestoresTheDefault()
     {
@@ -68,25 +85,13 @@ public class PrintTests
     [Fact]
     public void AnUnreadableDocumentIsReportedPrintsNothingAndRestoresTheDefault()
     {
-        string output;
-        DateTime start;
-
-        RunWhilePdfIsDefault( "/pdffile:/nonexistent/missing.pdf /printer:Office", out output, out start );
-        Assert.Contains( "Error in acrobat reader.", output );
-        Assert.EndsWith( "PDF", DefaultPrinter() );
-        Assert.Equal( "", PrintedSince( start, 3 ) );
+        RunThatPrintsNothing( "/pdffile:/nonexistent/missing.pdf /printer:Office", "Error in acrobat reader." );
     }
 
     [Fact]
     public void ARangeThatLoadRefusesEndsTheRunPrintsNothingAndRestoresTheDefault()
     {
-        string output;
-        DateTime start;
-
-        Assert.Equal( 64, RunWhilePdfIsDefault( "/pdffile:" + ProgramRun.ThreePagePdf + " /printer:Office /range:2,3", out output, out start ) );
-        Assert.Contains( "General error: Invalid print range. /adobe doesn't support multiple page ranges.", output );
-        Assert.EndsWith( "PDF", DefaultPrinter() );
-        Assert.Equal( "", PrintedSince( start, 3 ) );
+        Assert.Equal( 64, RunThatPrintsNothing( "/pdffile:" + ProgramRun.ThreePagePdf + " /printer:Office /range:2,3", "General error: Invalid print range. /adobe doesn't support multiple page ranges." ) );
     }
 
     [Fact]
