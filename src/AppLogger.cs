@@ -57,11 +57,14 @@ internal sealed class AppLogger
     /// </summary>
     public static AppLogger GetInstance()
     {
-        // Creation is not locked, so two threads calling this for the first time at once could
-        // each build an instance.
-        if ( instance == null )
+        // Creation is locked, so two threads calling this for the first time at once share one
+        // instance.
+        lock ( objSync )
         {
-            instance = new AppLogger();
+            if ( instance == null )
+            {
+                instance = new AppLogger();
+            }
         }
 
         return instance;
@@ -207,7 +210,7 @@ internal sealed class AppLogger
         string processBinDirLoggerFile = Process.GetCurrentProcess().MainModule.FileName + ".jlog";
 
         // fetch the location of the executing assembly.
-        string pluginDir = GetPath() + "clprintmini.dll.jlog";
+        string pluginDir = Path.Combine( GetPath(), "clprintmini.dll.jlog" );
 
         // retrieve from the registry the path name.
         string registryName = GetPathFromRegistry();
@@ -487,14 +490,25 @@ internal sealed class AppLogger
         byte[] data = Encoding.UTF8.GetBytes( message );
 
         // A fresh 5120-bit provider is built for every message. With OAEP padding, a single block
-        // can hold only a limited number of bytes, so long entries make Encrypt throw and the
-        // entry is dropped in WriteLogEntry's catch.
+        // holds at most the key's size less 42 bytes, so a longer entry is encrypted block by
+        // block and the blocks are joined with spaces.
         using ( RSACryptoServiceProvider rsa = new RSACryptoServiceProvider( 5120 ) )
         {
             try
             {
                 rsa.FromXmlString( key.ToString() );
-                return Convert.ToBase64String( rsa.Encrypt( data, true ) );
+                int blockSize = rsa.KeySize / 8 - 42, offset = 0;
+                List<string> blocks = new List<string>();
+
+                do
+                {
+                    byte[] block = new byte[Math.Min( blockSize, data.Length - offset )];
+                    Array.Copy( data, offset, block, 0, block.Length );
+                    blocks.Add( Convert.ToBase64String( rsa.Encrypt( block, true ) ) );
+                    offset += block.Length;
+                } while ( offset < data.Length );
+
+                return string.Join( " ", blocks.ToArray() );
             }
             finally
             {
@@ -525,9 +539,16 @@ internal sealed class AppLogger
             try
             {
                 rsa.FromXmlString( key );
-                byte[] data = Convert.FromBase64String( message );
-                byte[] plain = rsa.Decrypt( data, true );
-                result = Encoding.UTF8.GetString( plain ).ToString();
+                List<byte> plain = new List<byte>();
+
+                // Each space-separated block is decrypted on its own, as EncryptMessage wrote it.
+                foreach ( string block in message.Split( ' ' ) )
+                {
+                    byte[] data = Convert.FromBase64String( block );
+                    plain.AddRange( rsa.Decrypt( data, true ) );
+                }
+
+                result = Encoding.UTF8.GetString( plain.ToArray() ).ToString();
             }
             catch ( Exception )
             {
@@ -799,7 +820,7 @@ internal sealed class AppLogger
             FileInfo file = new FileInfo( fqFileName );
 
             // if the logfile exists, and it's larger than is allowed by the user.
-            if ( File.Exists( fqFileName ) && (ulong)file.Length >= (ulong)( (ulong)_settings.LogMaxKilobytesPerFile * 1048576 ) )
+            if ( File.Exists( fqFileName ) && (ulong)file.Length >= (ulong)( (ulong)_settings.LogMaxKilobytesPerFile * 1024 ) )
             {
                 try
                 {
@@ -827,7 +848,7 @@ internal sealed class AppLogger
             FileInfo file = new FileInfo( fqFileName );
 
             // if file exists, is less than maximum threshold return this filename.
-            if ( File.Exists( fqFileName ) && (ulong)file.Length < (ulong)( (ulong)_settings.LogMaxKilobytesPerFile * 1048576 ) || !File.Exists( fqFileName ) )
+            if ( File.Exists( fqFileName ) && (ulong)file.Length < (ulong)( (ulong)_settings.LogMaxKilobytesPerFile * 1024 ) || !File.Exists( fqFileName ) )
             {
                 break;
             }

@@ -234,6 +234,7 @@ internal sealed class PrintRunner
             // command-line values still override whatever the user picks. Any answer other than OK
             // stops with code 32.
             bool dr = PrinterDialogs.Configure( ps, f.Handle );
+            f.Dispose();
             if ( !dr )
             {
 
@@ -249,14 +250,15 @@ internal sealed class PrintRunner
         // Configure the printed number of copies.
         if ( !String.IsNullOrEmpty( Copies ) )
         {
-            // short.Parse throws on a non-numeric value or one above 32767. This is not caught
-            // here, so it escapes Run.
+            // short.Parse throws on a non-numeric value or one above 32767. Execute catches it and
+            // stops with code 64.
             ps.Copies = short.Parse( Copies );
         }
 
         // Set the printer duplex to default so that 
-        // the printer will use the printer owners defaults.
-        if ( ps.CanDuplex ) { ps.Duplex = System.Drawing.Printing.Duplex.Default; }
+        // the printer will use the printer owners defaults,
+        // unless the devmode or the properties dialog chose it.
+        if ( ps.CanDuplex && String.IsNullOrEmpty( DevMode ) && !ShowPrinterProperties ) { ps.Duplex = System.Drawing.Printing.Duplex.Default; }
 
         if ( !String.IsNullOrEmpty( Duplex ) )
         {
@@ -459,20 +461,20 @@ internal sealed class PrintRunner
         
         string results = String.Empty;
 
-        
-        AppLogger.GetInstance().Log( "Create new empty PrinterSettings based off the computer.", LogLevel.Debug );
-        PrinterSettings printerSettings = ConfigurePrinterSettings( ref results, ref returncode );
-
-        // Non-empty results is the failure signal from ConfigurePrinterSettings, and the error
-        // code it set is kept.
-        if ( !String.IsNullOrEmpty( results ) )
-        {
-            AppLogger.GetInstance().Log( "[Returning " + returncode + " results]: " + results + StringTable.dt( -720725210 ), LogLevel.Debug );
-            return results;
-        }
-
+        // The try starts before the settings are made, so a switch value that throws ends with
+        // code 64 and the devmode memory is freed on every return.
         try
         {
+            AppLogger.GetInstance().Log( "Create new empty PrinterSettings based off the computer.", LogLevel.Debug );
+            PrinterSettings printerSettings = ConfigurePrinterSettings( ref results, ref returncode );
+
+            // Non-empty results is the failure signal from ConfigurePrinterSettings, and the error
+            // code it set is kept.
+            if ( !String.IsNullOrEmpty( results ) )
+            {
+                AppLogger.GetInstance().Log( "[Returning " + returncode + " results]: " + results + StringTable.dt( -720725210 ), LogLevel.Debug );
+                return results;
+            }
 
             results = PrintStringEx( printerSettings, PdfFile );
 

@@ -19,6 +19,16 @@ public class LoggingTests
             Assert.Equal( 2, ProgramRun.Clprintmini( "/printer:nosuch", out output, folder ) );
             Assert.True( File.Exists( Path.Combine( logs, "printlog.log" ) ) );
 
+            // Beside the program's assembly, a full numbered file of 2 KB is past a 1 KB limit.
+            logs = Path.Combine( folder, "logs", "dll" );
+            File.Delete( Path.Combine( folder, "clprintmini.exe.jlog" ) );
+            File.WriteAllText( Path.Combine( folder, "clprintmini.dll.jlog" ), "[settings]\nSpecialCaseForceXmlDumpogMessageLevel=True\nLogDirectory=" + logs + "\nLogFileName=printlog\nLogMaxFiles=2\nLogMaxKilobytesPerFile=1\n" );
+            Directory.CreateDirectory( logs );
+            File.WriteAllText( Path.Combine( logs, "printlog.0.log" ), new string( 'x', 2048 ) );
+            Assert.Equal( 2, ProgramRun.Clprintmini( "/printer:nosuch", out output, folder ) );
+            Assert.True( File.Exists( Path.Combine( logs, "printlog.1.log" ) ) );
+            File.Delete( Path.Combine( folder, "clprintmini.dll.jlog" ) );
+
             logs = Path.Combine( folder, "logs", "off" );
             File.WriteAllText( Path.Combine( folder, "clprintmini.exe.jlog" ), "[settings]\nSpecialCaseForceXmlDumpogMessageLevel=False\nLogDirectory=" + logs + "\n" );
             Assert.Equal( 2, ProgramRun.Clprintmini( "/printer:nosuch", out output, folder ) );

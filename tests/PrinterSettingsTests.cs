@@ -7,7 +7,8 @@ public class PrinterSettingsTests
     [InlineData( "/printer:Office /setsize:Bogus", 4, "setsize parameter" )]
     [InlineData( "/printer:Office /setsource:Bogus", 8, "setsource parameter" )]
     [InlineData( "/printer:PDF \"/setprinterresolution:7 x 7\"", 16, "setresolution parameter" )]
-    public void ASwitchThePrinterLacksStopsWithItsCode( string switches, int code, string message )
+    [InlineData( "/printer:Office /copies:many", 64, "General error: " )]
+    public void ASwitchThatCantBeAppliedStopsWithItsCode( string switches, int code, string message )
     {
         string output;
 

@@ -28,6 +28,7 @@ namespace AdobeHelper
         private bool _closeAdobe;
         private bool _closeAdobeAlreadyCalled;
         private bool _stopMonitoringStarted;
+        private readonly object _closeLock = new object();
         /// <summary>
         /// Parses a single page or a single from-to range and returns "" on success or an error
         /// message. Both outputs start at 0, and a blank range leaves them 0/0, which the caller
@@ -66,9 +67,9 @@ namespace AdobeHelper
                     to = int.Parse(range.Substring(index + 1, range.Length - (index + 1)));
                 }
 
-                // Only the lower bound is checked against 1, so a reversed range such as "5-2"
-                // passes here.
-                if (from < 1)
+                // The lower bound is checked against 1, and a reversed range such as "5-2" is
+                // refused.
+                if (from < 1 || to < from)
                     return "Invalid print range";
 
                 // The upper bound is checked only when the page count is known, and -1 means
@@ -313,18 +314,21 @@ namespace AdobeHelper
         private delegate void CloseCallback();
 
         /// <summary>
-        /// Runs at most once. The flag is set before the restore work, so a call that re-enters
-        /// during the restore returns immediately. When restoreSettings is true, the default
-        /// printer and paper settings are reverted before the form closes.
+        /// Runs at most once. The flag is checked and set under a lock before the restore work, so
+        /// a call from another thread, or one that re-enters during the restore, returns
+        /// immediately. When restoreSettings is true, the default printer and paper settings are
+        /// reverted before the form closes.
         /// </summary>
         private void CloseAdobe(bool restoreSettings)
         {
             DaldeRex.Logger.Instance.Write("CloseAdobe start", DaldeRex.LogLevel.INFO);
-            if (_closeAdobeAlreadyCalled)
-                return;
+            lock (_closeLock)
+            {
+                if (_closeAdobeAlreadyCalled)
+                    return;
+                _closeAdobeAlreadyCalled = true;
+            }
             DaldeRex.Logger.Instance.Write("CloseAdobe 1", DaldeRex.LogLevel.INFO);
-
-            _closeAdobeAlreadyCalled = true;
 
             try
             {
@@ -407,6 +411,7 @@ namespace AdobeHelper
                             if (key2 != null)
                             {
                                 key2.SetValue("bExecutePrint", 1);
+                                key2.Close();
                             }
 
                             string alertKeyString = string.Format("{0}\\{1}\\AVAlert\\cCheckbox\\cAcrobat", key, adobeVersion);
@@ -559,6 +564,12 @@ namespace AdobeHelper
         [DllImport("kernel32.dll")]
         private static extern IntPtr GlobalLock(IntPtr hMem);
 
+        [DllImport("kernel32.dll")]
+        private static extern bool GlobalUnlock(IntPtr hMem);
+
+        [DllImport("kernel32.dll")]
+        private static extern IntPtr GlobalFree(IntPtr hMem);
+
         [DllImport("winspool.Drv", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "GetPrinterW", CallingConvention = CallingConvention.StdCall, ExactSpelling = true)]
         private static extern bool GetPrinter(IntPtr hPrinter, Int32 dwLevel, IntPtr pPrinter, Int32 dwBuf, out Int32 dwNeeded);
 
@@ -677,7 +688,8 @@ namespace AdobeHelper
 
                             // Locks the HGLOBAL from GetHdevmode to get a pointer to the new
                             // DEVMODE.
-                            IntPtr ptrPtrDevModeNew = GlobalLock(newTemporaryDefaultSettings.GetHdevmode());
+                            IntPtr hDevModeNew = newTemporaryDefaultSettings.GetHdevmode();
+                            IntPtr ptrPtrDevModeNew = GlobalLock(hDevModeNew);
 
                             // Gets the size for level 9 and overwrites bytesNeeded, which then
                             // sizes the level-9 buffer.
@@ -707,17 +719,27 @@ namespace AdobeHelper
                                 DaldeRex.Logger.Instance.Write("SetPrinterSettings afterSetPrinter current paperSize=" + afterSetting.DefaultPageSettings.PaperSize + " for printer=" + afterSetting.PrinterName, DaldeRex.LogLevel.INFO);
                             }
 
-                            // Only the level-9 wrapper is freed, and the DEVMODE it points to is
-                            // untouched.
+                            // The level-9 wrapper is freed, then the new DEVMODE, which SetPrinter
+                            // has copied, is unlocked and freed.
                             Marshal.FreeHGlobal(DevModePtr);
+                            GlobalUnlock(hDevModeNew);
+                            GlobalFree(hDevModeNew);
+                        }
+                        else
+                        {
+                            Marshal.FreeHGlobal(pAddr);
                         }
                     }
-                    ClosePrinter(printerHandle);
                 }
             }
             catch (Exception exception)
             {
                 DaldeRex.Logger.Instance.Write("Error in SetPrinterSettings:" + exception.Message, DaldeRex.LogLevel.INFO);
+            }
+            finally
+            {
+                if (printerHandle != IntPtr.Zero)
+                    ClosePrinter(printerHandle);
             }
 
             return setPrinterPtr;
@@ -773,12 +795,16 @@ namespace AdobeHelper
                         // Freed after SetPrinter, since pinfo9 pointed into this buffer.
                         Marshal.FreeHGlobal(oldDefaultSettings);
                     }
-                    ClosePrinter(printerHandle);
                 }
             }
             catch (Exception exception)
             {
                 DaldeRex.Logger.Instance.Write("Error in SetPrinterSettingsRevert:" + exception.Message, DaldeRex.LogLevel.ERROR);
+            }
+            finally
+            {
+                if (printerHandle != IntPtr.Zero)
+                    ClosePrinter(printerHandle);
             }
         }
     }

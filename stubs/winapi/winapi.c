@@ -100,6 +100,18 @@ void *GlobalLock(void *memory)
     return memory;
 }
 
+int GlobalUnlock(void *memory)
+{
+    return 0;
+}
+
+/* A handle here is the memory itself, as Mono's Marshal.AllocHGlobal gives it (malloc). */
+void *GlobalFree(void *memory)
+{
+    free(memory);
+    return NULL;
+}
+
 /* Copies a string to the end part of the buffer, which grows down from *top. */
 static char *put_string(char **top, const char *value)
 {
