@@ -83,14 +83,14 @@ internal sealed class AppLogger
         try
         {
 
-            Assembly ext = Assembly.GetExecutingAssembly();
+            Assembly executingAssembly = Assembly.GetExecutingAssembly();
 
-            var asmname = ext.GetName();
+            var assemblyName = executingAssembly.GetName();
 
-            FileVersionInfo ProductVersion = FileVersionInfo.GetVersionInfo( ext.Location );
+            FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo( executingAssembly.Location );
 
-            sysinfo.Add( String.Format( "Full Moniker: {0}", ext.FullName ) );
-            sysinfo.Add( String.Format( "ProductVersion: {0}", ProductVersion.ProductVersion ) );
+            sysinfo.Add( String.Format( "Full Moniker: {0}", executingAssembly.FullName ) );
+            sysinfo.Add( String.Format( "ProductVersion: {0}", versionInfo.ProductVersion ) );
             sysinfo.Add( String.Format( "CommandLine: {0}", Environment.CommandLine ) );
             sysinfo.Add( String.Format( "CurrentDirectory: {0}", Environment.CurrentDirectory ) );
             sysinfo.Add( String.Format( "OperatingSystem: {0}", Environment.OSVersion ) );
@@ -99,10 +99,10 @@ internal sealed class AppLogger
             sysinfo.Add( String.Format( "UserDomainName: {0}", Environment.UserDomainName ) );
             sysinfo.Add( String.Format( "UserInteractive: {0}", Environment.UserInteractive ) );
             sysinfo.Add( String.Format( "CLR Version: {0}.{1}", Environment.Version.Major, Environment.Version.Minor ) );
-            sysinfo.Add( String.Format( "Imaging Runtime Version: {0}", ext.ImageRuntimeVersion ) );
+            sysinfo.Add( String.Format( "Imaging Runtime Version: {0}", executingAssembly.ImageRuntimeVersion ) );
             // The check relies on pointer size: 4 bytes means a 32-bit process.
-            sysinfo.Add( String.Format( "Process is 32Bit: {0}", (IntPtr.Size == 4) ? true : false ) );
-            sysinfo.Add( String.Format( "Executable is: {0} ", asmname.ProcessorArchitecture ) );
+            sysinfo.Add( String.Format( "Process is 32Bit: {0}", IntPtr.Size == 4 ) );
+            sysinfo.Add( String.Format( "Executable is: {0} ", assemblyName.ProcessorArchitecture ) );
 
             try
             {
@@ -185,7 +185,7 @@ internal sealed class AppLogger
     }
 
     /// <summary>
-    /// Attempt to figure out where the executing assemble exists.
+    /// Attempt to figure out where the executing assembly exists.
     /// </summary>
     /// <returns></returns>
     private static string GetPath()
@@ -193,7 +193,7 @@ internal sealed class AppLogger
 
         // CodeBase is a URI, so the path is unescaped to turn sequences such as %20 back into a
         // space.
-        UriBuilder uri = new UriBuilder( System.Reflection.Assembly.GetExecutingAssembly().CodeBase );
+        UriBuilder uri = new UriBuilder( Assembly.GetExecutingAssembly().CodeBase );
         return Path.GetDirectoryName( Uri.UnescapeDataString( uri.Path ) );
     }
 
@@ -203,7 +203,7 @@ internal sealed class AppLogger
     /// <returns></returns>
     private string FindConfigFile()
     {
-        // fectch the current app domain directory in case the configfile is missing here.
+        // fetch the current app domain directory in case the configfile is missing here.
         string cfgFile = AppDomain.CurrentDomain.BaseDirectory + "clprintmini.exe.jlog";
 
         // if the cfg file appears in the memory's path, use that file instead.
@@ -244,8 +244,7 @@ internal sealed class AppLogger
 
         // Open the key specified by the registry location
         RegistryKey rkey = null;
-        string RegString = string.Empty;
-        rkey = null;
+        string registryPath = string.Empty;
 
         try
         {
@@ -254,7 +253,7 @@ internal sealed class AppLogger
             // reports false for it.
             if ( RegistryLocation() == null )
             {
-                return RegString;
+                return registryPath;
             }
             else
             {
@@ -283,20 +282,18 @@ internal sealed class AppLogger
 
                 if ( rkey != null )
                 {
-                    // Retrieve the requsite registry value.s
+                    // Retrieve the requisite registry value.
                     object regValue = rkey.GetValue( RegistryLocation().Value );
 
                     if ( regValue != null )
                     {
                         // A value that is not a string yields null here, and File.Exists reports
                         // false for null.
-                        RegString = regValue as System.String;
+                        registryPath = regValue as string;
                     }
 
                     // close the key
                     rkey.Close();
-
-                    rkey = null;
                 }
 
             }
@@ -307,7 +304,7 @@ internal sealed class AppLogger
         }
 
 
-        return RegString;
+        return registryPath;
     }
 
     /// <summary>
@@ -332,8 +329,8 @@ internal sealed class AppLogger
                 // A setting that is missing falls back to its current value. A value that does not
                 // parse throws, and because everything sits in one try, the settings after it keep
                 // their previous values.
-                _settings.LogMaxFiles = ( int.Parse( config.IniReadValue( "settings", "LogMaxFiles", _settings.LogMaxFiles + string.Empty ) ) );
-                _settings.LogMaxKilobytesPerFile = ( int.Parse( config.IniReadValue( "settings", "LogMaxKilobytesPerFile", _settings.LogMaxKilobytesPerFile + string.Empty ) ) );
+                _settings.LogMaxFiles = int.Parse( config.IniReadValue( "settings", "LogMaxFiles", _settings.LogMaxFiles + string.Empty ) );
+                _settings.LogMaxKilobytesPerFile = int.Parse( config.IniReadValue( "settings", "LogMaxKilobytesPerFile", _settings.LogMaxKilobytesPerFile + string.Empty ) );
                 _settings.IncludeThreadsInLog = bool.Parse( config.IniReadValue( "settings", StringTable.dt( -720728049 ), _settings.IncludeThreadsInLog + string.Empty ) );
                 _settings.WriteToStdOut = bool.Parse( config.IniReadValue( "settings", "WriteToStdOut", _settings.WriteToStdOut + string.Empty ) );
                 _settings.MinLogMessageLevel = ConvertStringToLevel( config.IniReadValue( "settings", "MinLogMessageLevel", ConvertLevelToString( _settings.MinLogMessageLevel ) ) );
@@ -366,7 +363,6 @@ internal sealed class AppLogger
     /// <returns></returns>
     private bool CanDecryptMessages()
     {
-        bool result = false;
         string keyFile = string.Empty;
 
         if ( !string.IsNullOrEmpty( _settings.MessageKeyFile ) )
@@ -383,16 +379,7 @@ internal sealed class AppLogger
         // Plain text is allowed only when the key file can decrypt a probe encrypted with the
         // built-in key. Without a key file, DecryptMessage returns its input unchanged, which is
         // ciphertext and so does not match the probe.
-        if ( DecryptMessage( EncryptMessage( probe ), keyFile ) == probe )
-        {
-            result = true;
-        }
-        else
-        {
-            result = false;
-        }
-
-        return result;
+        return DecryptMessage( EncryptMessage( probe ), keyFile ) == probe;
     }
 
     /// <summary>
@@ -496,7 +483,7 @@ internal sealed class AppLogger
         {
             try
             {
-                rsa.FromXmlString( key.ToString() );
+                rsa.FromXmlString( key );
                 int blockSize = rsa.KeySize / 8 - 42, offset = 0;
                 List<string> blocks = new List<string>();
 
@@ -548,7 +535,7 @@ internal sealed class AppLogger
                     plain.AddRange( rsa.Decrypt( data, true ) );
                 }
 
-                result = Encoding.UTF8.GetString( plain.ToArray() ).ToString();
+                result = Encoding.UTF8.GetString( plain.ToArray() );
             }
             catch ( Exception )
             {
@@ -607,17 +594,9 @@ internal sealed class AppLogger
 
                 string logStatement, logMsgLevel, logProcessId;
                 DateTime logdate = DateTime.Now;
-                string fileName = string.Empty;
 
                 // Special-case entries go to a separate file extension and are never encrypted.
-                if ( _settings.SpecialCase | specialCase )
-                {
-                    fileName = GenerateLogFileName( true );
-                }
-                else
-                {
-                    fileName = GenerateLogFileName( false );
-                }
+                string fileName = GenerateLogFileName( _settings.SpecialCase | specialCase );
 
                 if ( !File.Exists( fileName ) )
                 {
@@ -648,7 +627,7 @@ internal sealed class AppLogger
             }
             catch ( Exception ex )
             {
-                Console.WriteLine( StringTable.dt( -720729133 ) + ex.Message.ToString() );
+                Console.WriteLine( StringTable.dt( -720729133 ) + ex.Message );
             }
             finally
             {
@@ -661,7 +640,7 @@ internal sealed class AppLogger
                 }
                 catch ( Exception ex )
                 {
-                    Console.WriteLine( StringTable.dt( -720729133 ) + ex.Message.ToString() );
+                    Console.WriteLine( StringTable.dt( -720729133 ) + ex.Message );
                 }
             }
         }
@@ -674,13 +653,13 @@ internal sealed class AppLogger
     private string GetThreadInformation()
     {
         // if thread logging is turned off, don't bother retrieving. 
-        if ( _settings.IncludeThreadsInLog == false ) return string.Empty;
+        if ( !_settings.IncludeThreadsInLog ) return string.Empty;
 
         string ret = "";
         try
         {
             ret += Thread.CurrentThread.Name;
-            ret = ( ret ) + ( Thread.CurrentThread.ManagedThreadId );
+            ret += Thread.CurrentThread.ManagedThreadId;
         }
         catch ( Exception )
         {
@@ -714,10 +693,10 @@ internal sealed class AppLogger
     }
 
     /// <summary>
-    /// Create a directory record.
+    /// Create each missing directory of the path.
     /// </summary>
     /// <param name="fqDirectory"></param>
-    private void CreateDirectoryRecord( string fqDirectory )
+    private void CreateDirectoryPath( string fqDirectory )
     {
         if ( !IsUsableDirectoryName( fqDirectory ) ) return;
 
@@ -728,7 +707,7 @@ internal sealed class AppLogger
 
             // The path is split on backslashes and rebuilt one segment at a time, creating each
             // missing level. A forward-slash path is treated as a single segment.
-            pathSegments = ( fqDirectory ).Split( '\\' );
+            pathSegments = fqDirectory.Split( '\\' );
 
             for ( int i = 0; i < pathSegments.Length; i++ )
             {
@@ -752,7 +731,7 @@ internal sealed class AppLogger
     /// Create the directory if missing, then return the log directory.
     /// </summary>
     /// <returns></returns>
-    private string DetermineLogFileName()
+    private string DetermineLogDirectory()
     {
         try
         {
@@ -762,10 +741,7 @@ internal sealed class AppLogger
                 return AppDomain.CurrentDomain.BaseDirectory;
             }
 
-            if ( _settings.LogDirectory != null && !_settings.LogDirectory.Equals( string.Empty ) )
-            {
-                CreateDirectoryRecord( _settings.LogDirectory );
-            }
+            CreateDirectoryPath( _settings.LogDirectory );
 
             if ( Directory.Exists( _settings.LogDirectory ) )
             {
@@ -786,24 +762,24 @@ internal sealed class AppLogger
     /// Otherwise the first numbered file "name.N.ext" that is missing or under the limit is used;
     /// when all are full, the oldest is deleted and reused.
     /// </summary>
-    private string GenerateLogFileName( bool SpecialCase )
+    private string GenerateLogFileName( bool specialCase )
     {
         string fqFileName, fqUserName;
         string extension = ".log";
 
-        string defaultlogFile = DetermineLogFileName();
+        string logDirectory = DetermineLogDirectory();
         int ctr;
 
         fqUserName = WindowsIdentity.GetCurrent().Name;
         fqUserName = fqUserName.Replace( '\\', '.' );
 
-        if ( SpecialCase )
+        if ( specialCase )
         {
             extension = ".ecdihelper.log";
         }
 
         // create the fully qualified log file name from the supplied parameters.
-        fqFileName = defaultlogFile + "\\" + fqUserName + "." + 0 + extension;
+        fqFileName = logDirectory + "\\" + fqUserName + "." + 0 + extension;
 
         // if the filename has been given, use it instead of the user name.
         if ( !string.IsNullOrEmpty( _settings.LogFileName ) )
@@ -814,13 +790,13 @@ internal sealed class AppLogger
         // a single log file with the given name.
         if ( _settings.LogMaxFiles <= 1 && !string.IsNullOrEmpty( _settings.LogFileName ) )
         {
-            fqFileName = defaultlogFile + "\\" + _settings.LogFileName + extension;
+            fqFileName = logDirectory + "\\" + _settings.LogFileName + extension;
 
             // get the file length in bytes of the filename if it exists
             FileInfo file = new FileInfo( fqFileName );
 
             // if the logfile exists, and it's larger than is allowed by the user.
-            if ( File.Exists( fqFileName ) && (ulong)file.Length >= (ulong)( (ulong)_settings.LogMaxKilobytesPerFile * 1024 ) )
+            if ( File.Exists( fqFileName ) && (ulong)file.Length >= (ulong)_settings.LogMaxKilobytesPerFile * 1024 )
             {
                 try
                 {
@@ -842,13 +818,13 @@ internal sealed class AppLogger
         for ( ctr = 0 ; ctr < _settings.LogMaxFiles ; ctr++ )
         {
             // set the file name with extensions
-            fqFileName = defaultlogFile + "\\" + fqUserName + "." + ctr + extension;
+            fqFileName = logDirectory + "\\" + fqUserName + "." + ctr + extension;
 
             // get the file length in bytes of the filename if it exists
             FileInfo file = new FileInfo( fqFileName );
 
             // if file exists, is less than maximum threshold return this filename.
-            if ( File.Exists( fqFileName ) && (ulong)file.Length < (ulong)( (ulong)_settings.LogMaxKilobytesPerFile * 1024 ) || !File.Exists( fqFileName ) )
+            if ( File.Exists( fqFileName ) && (ulong)file.Length < (ulong)_settings.LogMaxKilobytesPerFile * 1024 || !File.Exists( fqFileName ) )
             {
                 break;
             }
@@ -861,7 +837,7 @@ internal sealed class AppLogger
 
                 // The wildcard also matches the special-case extension and other prefixes, so the
                 // oldest match may not be one of the numbered files.
-                fqFileName = GetOldestFile( defaultlogFile, fqUserName + @"*" + extension );
+                fqFileName = GetOldestFile( logDirectory, fqUserName + @"*" + extension );
 
                 try
                 {
@@ -882,25 +858,25 @@ internal sealed class AppLogger
         return fqFileName;
     }
 
-    private string GetOldestFile( string dir, string filename )
+    private string GetOldestFile( string dir, string searchPattern )
     {
         string fqfilename = dir + StringTable.dt( -720729339 ) + 0 + ".log";
 
         try
         {
-            string[] fileEntries = Directory.GetFiles( dir, filename );
-            DateTime[] d = new DateTime[fileEntries.Length];
+            string[] fileEntries = Directory.GetFiles( dir, searchPattern );
+            DateTime[] writeTimes = new DateTime[fileEntries.Length];
 
 
             for ( int i = 0; i < fileEntries.Length; i++ )
             {
-                d[i] = new System.IO.FileInfo( fileEntries[i] ).LastWriteTime;
+                writeTimes[i] = new FileInfo( fileEntries[i] ).LastWriteTime;
             }
 
             // Sorting the times ascending moves the paths with them, so index 0 is the least
             // recently written file. When nothing matches, this throws and the default name is
             // returned.
-            Array.Sort( d, fileEntries );
+            Array.Sort( writeTimes, fileEntries );
 
             return fileEntries[0];
         }
