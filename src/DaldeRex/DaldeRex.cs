@@ -1,12 +1,6 @@
 using System.Text;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
-using System.IO;
 using Microsoft.Win32;
-
-using System.ComponentModel.Design.Serialization;
-using System.Security;
-using System.Security.Principal;
 
 namespace DaldeRex
 {
@@ -15,37 +9,37 @@ namespace DaldeRex
     /// </summary>
     class IniFile
     {
-        public string _Path;
+        public string Path;
 
         [DllImport("kernel32")]
         private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
         [DllImport("kernel32")]
         private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
 
-        public IniFile(string IniPath)
+        public IniFile(string iniPath)
         {
-            _Path = IniPath;
+            Path = iniPath;
         }
 
-        public void IniWriteValue(string Section, string Key, string Value)
+        public void IniWriteValue(string section, string key, string value)
         {
-            WritePrivateProfileString(Section, Key, Value, this._Path);
+            WritePrivateProfileString(section, key, value, this.Path);
         }
 
         /// <summary>
         /// Returns the default when the key is missing or empty, because an empty read has length
         /// 0. Values are read into a 1024-char buffer.
         /// </summary>
-        public string IniReadValue(string Section, string Key, string defualt = "")
+        public string IniReadValue(string section, string key, string defaultValue = "")
         {
             StringBuilder stringBuilder = new StringBuilder(1024);
 
-          if (GetPrivateProfileString(Section, Key, "", stringBuilder, 1024, this._Path) > 0)
+          if (GetPrivateProfileString(section, key, "", stringBuilder, 1024, this.Path) > 0)
           {
             return stringBuilder.ToString();
           }
 
-          return defualt;
+          return defaultValue;
         }
     }  
 
