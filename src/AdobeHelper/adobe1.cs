@@ -109,7 +109,7 @@ namespace AdobeHelper
         private void adobe1_Load(object sender, EventArgs e)
         {
             DaldeRex.Logger.Instance.Write("adobe1.adobe1_load start", DaldeRex.LogLevel.INFO);
-            axAcroPDF1.OnError += AxAcroPdf1OnOnError;
+            axAcroPDF1.OnError += axAcroPDF1_OnError;
 
             string tempLogInfo = string.Format("fileName={0} fittopage={1} pages={2}", PDFFileName, FitToPage, Range);
             DaldeRex.Logger.Instance.Write("adobe1.adobe1_load parms " + tempLogInfo, DaldeRex.LogLevel.INFO);
@@ -126,10 +126,10 @@ namespace AdobeHelper
             int from = 0, to = 0;
             // Passes -1 for the page count, so the end page is not checked against the document
             // here.
-            string e2 = ConvertPrintRange(Range, ref from, ref to, -1);
-            if (!string.IsNullOrEmpty(e2))
+            string rangeError = ConvertPrintRange(Range, ref from, ref to, -1);
+            if (!string.IsNullOrEmpty(rangeError))
             {
-                Error = e2;
+                Error = rangeError;
                 _closeAdobe = true;
                 return;
             }
@@ -299,14 +299,14 @@ namespace AdobeHelper
             StopMonitoringIfNeeded(args.PrintJob);
         }
 
-        void AxAcroPdf1OnOnError(object sender, EventArgs eventArgs)
+        void axAcroPDF1_OnError(object sender, EventArgs e)
         {
             // Any Reader error ends the run, with the printer settings restored.
             Console.WriteLine(@"Error in acrobat reader.");
             CloseAdobe(true);
         }
 
-        void CloseAdobe2()
+        void CloseForm()
         {
             Close();
         }
@@ -362,8 +362,8 @@ namespace AdobeHelper
                 // form's thread.
                 if (InvokeRequired)
                 {
-                    CloseCallback d = CloseAdobe2;
-                    Invoke(d);
+                    CloseCallback callback = CloseForm;
+                    Invoke(callback);
                 }
                 else
                 {
@@ -406,12 +406,12 @@ namespace AdobeHelper
                         {
                             DaldeRex.Logger.Instance.Write("AdobeScriptFix adobeKey is not null for adobeVersion=" + adobeVersion, DaldeRex.LogLevel.INFO);
                             // The EWH subkey is only written if it already exists.
-                            RegistryKey key2 = adobeKey.OpenSubKey("EWH", true);
+                            RegistryKey ewhKey = adobeKey.OpenSubKey("EWH", true);
 
-                            if (key2 != null)
+                            if (ewhKey != null)
                             {
-                                key2.SetValue("bExecutePrint", 1);
-                                key2.Close();
+                                ewhKey.SetValue("bExecutePrint", 1);
+                                ewhKey.Close();
                             }
 
                             string alertKeyString = string.Format("{0}\\{1}\\AVAlert\\cCheckbox\\cAcrobat", key, adobeVersion);
@@ -478,7 +478,7 @@ namespace AdobeHelper
                 if (ident.Name.Contains("\\"))
                 {
                     // "DOMAIN\name" becomes "name".
-                    userName = System.Security.Principal.WindowsIdentity.GetCurrent().Name.Split(new[] { '\\' })[1];
+                    userName = ident.Name.Split('\\')[1];
                 }
                 else
                 {
@@ -503,10 +503,10 @@ namespace AdobeHelper
             DaldeRex.Logger.Instance.Write("Helper.GetSystemInfo start", DaldeRex.LogLevel.INFO);
             try
             {
-                FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
+                FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
                 List<string> text = new List<string> 
                                            {
-                                               string.Format("Program version={0}", fvi.ProductVersion), 
+                                               string.Format("Program version={0}", versionInfo.ProductVersion), 
                                                string.Format("commandLine= {0}", Environment.CommandLine), 
                                                string.Format("currentDirectory={0}", Environment.CurrentDirectory), 
                                                string.Format("OSVersion={0}", Environment.OSVersion), 
@@ -640,8 +640,7 @@ namespace AdobeHelper
         /// </summary>
         public static string GetDefaultPrinterName()
         {
-            var ps = new PrinterSettings();
-            return ps.PrinterName;
+            return new PrinterSettings().PrinterName;
         }
 
         /// <summary>
@@ -659,12 +658,12 @@ namespace AdobeHelper
                 DaldeRex.Logger.Instance.Write("SetPrinterSettings current paperSize=" + beforeSetting.DefaultPageSettings.PaperSize + " for printer=" + beforeSetting.PrinterName, DaldeRex.LogLevel.INFO);
             }
 
-            IntPtr setPrinterPtr = IntPtr.Zero;
+            IntPtr oldPrinterInfo2 = IntPtr.Zero;
             IntPtr printerHandle = IntPtr.Zero;
 
             try
             {
-                bool result = OpenPrinter(newTemporaryDefaultSettings.PrinterName, out printerHandle, IntPtr.Zero);
+                OpenPrinter(newTemporaryDefaultSettings.PrinterName, out printerHandle, IntPtr.Zero);
 
                 if (printerHandle != IntPtr.Zero)
                 {
@@ -672,35 +671,32 @@ namespace AdobeHelper
 
                     // The first call passes no buffer and only reports the size the level-2 data
                     // needs.
-                    bool returnValue = GetPrinter(printerHandle, 2, IntPtr.Zero, 0, out bytesNeeded);
+                    GetPrinter(printerHandle, 2, IntPtr.Zero, 0, out bytesNeeded);
 
                     if (bytesNeeded > 0)
                     {
-                        IntPtr pAddr = Marshal.AllocHGlobal(bytesNeeded);
-                        returnValue = GetPrinter(printerHandle, 2, pAddr, bytesNeeded, out bytesNeeded);
+                        IntPtr pPrinterInfo2 = Marshal.AllocHGlobal(bytesNeeded);
 
-                        if (returnValue)
+                        if (GetPrinter(printerHandle, 2, pPrinterInfo2, bytesNeeded, out bytesNeeded))
                         {
-                            PRINTER_INFO_2 pinfo2 = (PRINTER_INFO_2) Marshal.PtrToStructure(pAddr, typeof (PRINTER_INFO_2));
                             // This buffer is not freed here, because the old DEVMODE it points to
                             // is needed later for the revert.
-                            setPrinterPtr = pAddr;
+                            oldPrinterInfo2 = pPrinterInfo2;
 
                             // Locks the HGLOBAL from GetHdevmode to get a pointer to the new
                             // DEVMODE.
                             IntPtr hDevModeNew = newTemporaryDefaultSettings.GetHdevmode();
-                            IntPtr ptrPtrDevModeNew = GlobalLock(hDevModeNew);
+                            IntPtr pDevModeNew = GlobalLock(hDevModeNew);
 
                             // Gets the size for level 9 and overwrites bytesNeeded, which then
                             // sizes the level-9 buffer.
                             GetPrinter(printerHandle, 9, IntPtr.Zero, bytesNeeded, out bytesNeeded);
                             PRINTER_INFO_9 pinfo9 = new PRINTER_INFO_9();
 
-                            // set DevModeType               
-                            pinfo9.pDevMode = ptrPtrDevModeNew;
+                            pinfo9.pDevMode = pDevModeNew;
 
-                            IntPtr DevModePtr = Marshal.AllocHGlobal(bytesNeeded);
-                            Marshal.StructureToPtr(pinfo9, DevModePtr, false);
+                            IntPtr pPrinterInfo9 = Marshal.AllocHGlobal(bytesNeeded);
+                            Marshal.StructureToPtr(pinfo9, pPrinterInfo9, false);
 
                             if (DaldeRex.Logger.Instance.Settings.IsLoggingEnabled)
                             {
@@ -710,7 +706,7 @@ namespace AdobeHelper
                             }
                             
                             // Command 0 means the info structure is applied as given.
-                            SetPrinter(printerHandle, 9, DevModePtr, 0);
+                            SetPrinter(printerHandle, 9, pPrinterInfo9, 0);
 
                             if (DaldeRex.Logger.Instance.Settings.IsLoggingEnabled)
                             {
@@ -721,13 +717,13 @@ namespace AdobeHelper
 
                             // The level-9 wrapper is freed, then the new DEVMODE, which SetPrinter
                             // has copied, is unlocked and freed.
-                            Marshal.FreeHGlobal(DevModePtr);
+                            Marshal.FreeHGlobal(pPrinterInfo9);
                             GlobalUnlock(hDevModeNew);
                             GlobalFree(hDevModeNew);
                         }
                         else
                         {
-                            Marshal.FreeHGlobal(pAddr);
+                            Marshal.FreeHGlobal(pPrinterInfo2);
                         }
                     }
                 }
@@ -742,7 +738,7 @@ namespace AdobeHelper
                     ClosePrinter(printerHandle);
             }
 
-            return setPrinterPtr;
+            return oldPrinterInfo2;
         }
 
         /// <summary>
@@ -754,7 +750,7 @@ namespace AdobeHelper
             IntPtr printerHandle = IntPtr.Zero;
             try
             {
-                bool result = OpenPrinter(printerName, out printerHandle, IntPtr.Zero);
+                OpenPrinter(printerName, out printerHandle, IntPtr.Zero);
 
                 if (printerHandle != IntPtr.Zero)
                 {
@@ -773,8 +769,8 @@ namespace AdobeHelper
 
                     if (bytesNeeded > 0)
                     {
-                        IntPtr DevModePtr = Marshal.AllocHGlobal(bytesNeeded);
-                        Marshal.StructureToPtr(pinfo9, DevModePtr, false);
+                        IntPtr pPrinterInfo9 = Marshal.AllocHGlobal(bytesNeeded);
+                        Marshal.StructureToPtr(pinfo9, pPrinterInfo9, false);
 
                         if (DaldeRex.Logger.Instance.Settings.IsLoggingEnabled)
                         {
@@ -783,7 +779,7 @@ namespace AdobeHelper
                             DaldeRex.Logger.Instance.Write("SetPrinterSettingsRevert beforeSetPrinter current paperSize=" + beforeSetting.DefaultPageSettings.PaperSize + " for printer=" + beforeSetting.PrinterName, DaldeRex.LogLevel.INFO);
                         }
 
-                        SetPrinter(printerHandle, 9, DevModePtr, 0);
+                        SetPrinter(printerHandle, 9, pPrinterInfo9, 0);
 
                         if (DaldeRex.Logger.Instance.Settings.IsLoggingEnabled)
                         {
@@ -791,7 +787,7 @@ namespace AdobeHelper
                             DaldeRex.Logger.Instance.Write("SetPrinterSettingsRevert afterSetPrinter current paperSize=" + afterSetting.DefaultPageSettings.PaperSize + " for printer=" + afterSetting.PrinterName, DaldeRex.LogLevel.INFO);
                         }
 
-                        Marshal.FreeHGlobal(DevModePtr);
+                        Marshal.FreeHGlobal(pPrinterInfo9);
                         // Freed after SetPrinter, since pinfo9 pointed into this buffer.
                         Marshal.FreeHGlobal(oldDefaultSettings);
                     }
