@@ -124,26 +124,26 @@ internal sealed class PrintRunner
     {
         AppLogger.GetInstance().Log( "Starting PrintStringEx.", LogLevel.Debug );
 
-        Adobe1 MyForm = new Adobe1();
+        Adobe1 form = new Adobe1();
         // Together with Visible = false, placing the window at a negative offset keeps the host
         // form off screen while its message loop runs.
-        MyForm.Location = new System.Drawing.Point( -100, -100 );
+        form.Location = new System.Drawing.Point( -100, -100 );
 
-        MyForm.PrinterName = ps.PrinterName;
-        MyForm.PDFFileName = filename;
-        MyForm.FitToPage = Scale;
-        MyForm.NewPrinterDefaultSettings = ps;
-        MyForm.Range = PageRange;
+        form.PrinterName = ps.PrinterName;
+        form.PDFFileName = filename;
+        form.FitToPage = Scale;
+        form.NewPrinterDefaultSettings = ps;
+        form.Range = PageRange;
 
-        MyForm.Visible = false;
+        form.Visible = false;
 
-        // Application.Run returns only after the form closes, so MyForm.Error is read after
+        // Application.Run returns only after the form closes, so form.Error is read after
         // printing has finished.
-        System.Windows.Forms.Application.Run( MyForm );
+        Application.Run( form );
 
         AppLogger.GetInstance().Log( "Completed RunAdobePrintPreview.", LogLevel.Debug );
 
-        return MyForm.Error;
+        return form.Error;
 
     }
 
@@ -156,7 +156,7 @@ internal sealed class PrintRunner
     {
         if ( resolution.Kind == System.Drawing.Printing.PrinterResolutionKind.Custom )
         {
-            return resolution.X + " x " + resolution.Y.ToString();
+            return resolution.X + " x " + resolution.Y;
         }
 
         return resolution.ToString();
@@ -228,14 +228,14 @@ internal sealed class PrintRunner
         // Let the user adjust the printer settings in the printer properties dialog box.
         if ( ShowPrinterProperties )
         {
-            Form f = new Form();
-            f.TopMost = true;
+            Form owner = new Form();
+            owner.TopMost = true;
             // The dialog is shown after the devmode and before the explicit switches, so
             // command-line values still override whatever the user picks. Any answer other than OK
             // stops with code 32.
-            bool dr = PrinterDialogs.Configure( ps, f.Handle );
-            f.Dispose();
-            if ( !dr )
+            bool confirmed = PrinterDialogs.Configure( ps, owner.Handle );
+            owner.Dispose();
+            if ( !confirmed )
             {
 
 
@@ -334,7 +334,7 @@ internal sealed class PrintRunner
         if ( !String.IsNullOrEmpty( ColorMode ) )
         {
             // Configure the color printing mode.
-            if ( ColorMode.ToUpper().Equals( "COLOR" ) && ps.SupportsColor == true )
+            if ( ColorMode.ToUpper().Equals( "COLOR" ) && ps.SupportsColor )
             {
                 ps.DefaultPageSettings.Color = true;
             }
@@ -361,7 +361,7 @@ internal sealed class PrintRunner
                 }
             }
 
-            if ( found == false )
+            if ( !found )
             {
                 returncode = 8;
                 results = "Check the spelling provided the setsource parameter. We are unable to locate that sheet source for that printer.";
