@@ -78,10 +78,7 @@ namespace DaldeRex
             set { this.value = value; }
         }
     }   
-}
 
-namespace DaldeRex
-{
     /// <summary>
     /// The levels that the Adobe helper logs at, each AppLogger's level of the same name.
     /// </summary>
